@@ -1,0 +1,15 @@
+using ICSharpCode.SharpZipLib.Core;
+
+namespace ICSharpCode.SharpZipLib.Core
+{
+	/// <summary>
+	/// Event signatures for progress, scanning and failures; each gets the sender and its own
+	/// event-args type.
+	/// </summary>
+	public delegate void ProgressHandler(object sender, ProgressEventArgs e);
+	public delegate void ProcessFileHandler(object sender, ScanEventArgs e);
+	public delegate void ProcessDirectoryHandler(object sender, DirectoryEventArgs e);
+	public delegate void CompletedFileHandler(object sender, ScanEventArgs e);
+	public delegate void FileFailureHandler(object sender, ScanFailureEventArgs e);
+	public delegate void DirectoryFailureHandler(object sender, ScanFailureEventArgs e);
+}

@@ -1,0 +1,11 @@
+using System.IO;
+using Interop = System.Runtime.InteropServices;
+using RC = System.Text.RegularExpressions.RegexOptions;
+
+namespace Ionic.Zip
+{
+    /// <summary>
+    /// Called with the entry's name and the stream to close once that entry is done.
+    /// </summary>
+    public delegate void CloseDelegate(string entryName, Stream stream);
+}

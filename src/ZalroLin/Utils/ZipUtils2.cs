@@ -1,0 +1,28 @@
+using Ionic.Zip;
+using System.IO;
+using NLog;
+
+namespace ZalroLin.Utils
+{
+    public class ZipUtils2
+    {
+        
+        static Logger logger = LogManager.GetCurrentClassLogger();
+
+        
+
+        public static void UnzipFile(string zipFilePath, string folder)
+        {
+            Directory.CreateDirectory(folder);
+            ReadOptions options = new ReadOptions
+            {
+                // Specify the output of the message(s)
+                StatusMessageWriter = null
+            };
+            using (ZipFile zip = ZipFile.Read(zipFilePath,options))
+            {
+                zip.ExtractAll(folder);
+            }
+        }
+    }
+}
