@@ -7,13 +7,6 @@ using System.Drawing;
 using System.Threading;
 using System.ComponentModel;
 
-using ZalroLin.Utils.Patchers;
-using ZalroLin.Utils.XpertTools;
-using ZalroLin.Utils.Backup;
-using ZalroLin.Utils.Backup.BAK;
-using ZalroLin.Utils.Backup.ZIP;
-using ZalroLin.Utils.Backup.ULC;
-
 namespace ZalroLin.Updater
 {
     public partial class fTaskStatus : Form, IFormDownloadSupport
