@@ -40,7 +40,7 @@ namespace ZalroLin.Utils
             }
             else
             {
-                laps.Add(nomeCronometro, numlap);
+                laps.Add(nomeCronometro, numlap + 1);
             }
         }
         private static long lap(string nomeCronometro)
