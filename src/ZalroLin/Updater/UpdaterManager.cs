@@ -857,7 +857,7 @@ namespace ZalroLin.Updater
 
 		public int TaskIndexUpdate ()
 		{
-			return this.RunAction (Actions.INDEX_UPDATE, "", false);
+			return this.RunAction (Actions.INDEX_UPDATE, "", true);
 		}
 
 		public int TaskIndexCheck ()
