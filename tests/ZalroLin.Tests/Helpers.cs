@@ -103,7 +103,12 @@ namespace ZalroLin.Tests
 
         public static int Run(out string output, params string[] args)
         {
-            var psi = new ProcessStartInfo("mono", "\"" + Exe + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")))
+            return RunExe(Exe, out output, args);
+        }
+
+        public static int RunExe(string exe, out string output, params string[] args)
+        {
+            var psi = new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")))
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
