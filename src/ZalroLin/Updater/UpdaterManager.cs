@@ -80,7 +80,7 @@ namespace ZalroLin.Updater
 										try {
 											returned = ExecuteUpdate(string.IsNullOrEmpty (nomeModulo) ? lockFileName : nomeModulo, Config.DownloadAll);
 										} catch (Exception e) {
-											logger.Error ("ExecuteUpdate ERRORE:", e.Message);
+											logger.Error ("ExecuteUpdate ERRORE: {0}", e.Message);
 											logger.Error (e.ToString ());
 											throw e;
 										} finally {
