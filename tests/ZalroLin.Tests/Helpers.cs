@@ -78,8 +78,8 @@ namespace ZalroLin.Tests
             return work;
         }
 
-        /// <summary>Runs the builder in this process, closing its summary MessageBox.</summary>
-        public static void Build(string work, string build, bool force = false)
+        /// <summary>Runs the action in this process, closing the MessageBox it leaves open.</summary>
+        public static void CloseBoxes(Action action)
         {
             using (var closer = new Timer { Interval = 200 })
             {
@@ -89,8 +89,13 @@ namespace ZalroLin.Tests
                         f.Close();
                 };
                 closer.Start();
-                new BuilderManager { PathWork = work, PathBuild = build, DirectoryBuild = "Build" }.CreatePackages(force);
+                action();
             }
+        }
+
+        public static void Build(string work, string build, bool force = false)
+        {
+            CloseBoxes(() => new BuilderManager { PathWork = work, PathBuild = build, DirectoryBuild = "Build" }.CreatePackages(force));
         }
 
         /// <summary>An update site folder built from the test index.</summary>

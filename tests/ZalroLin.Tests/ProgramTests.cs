@@ -22,6 +22,21 @@ namespace ZalroLin.Tests
             Assert.Contains("-encrypt=", output);
         }
 
+        [Fact]
+        public void BuildOptionRunsTheBuilderOnTheGivenFolders()
+        {
+            string work = Helpers.WorkFolder();
+            string build = Path.Combine(Helpers.NewDir(), "out");
+            Helpers.Build(work, Path.Combine(Helpers.NewDir(), "first"));
+            object code = null;
+
+            Helpers.CloseBoxes(() => code = typeof(ZalroLin.Builder.BuilderManager).Assembly.EntryPoint
+                .Invoke(null, new object[] { new[] { "-B", "-work=" + work, "-build=" + build, "-f" } }));
+
+            Assert.Equal(0, code);
+            Assert.Equal(3, Directory.GetFiles(build, "*.esc").Length);
+        }
+
         /// <summary>A proxy that asks for Basic credentials, then records them and answers 404.</summary>
         static List<string> StartProxy(TcpListener listener)
         {
