@@ -153,8 +153,11 @@ namespace ZalroLin.Tests
         public void DebugSendsDebugLinesToTheLog()
         {
             string output;
-            Assert.Equal(0, Helpers.Run(out output, "-debug", "-IU", "-path1=" + Helpers.NewDir(), "-url=" + Helpers.Site()));
+            Assert.Equal(0, Helpers.Run(out output, "-debug", "-S", "Base", "-path1=" + Helpers.NewDir(), "-url=" + Helpers.Site()));
             Assert.Contains(" DEBUG ", output);
+            // one lap a deployed component: Core, then Config
+            Assert.Contains("aggiornamento lap1: ", output);
+            Assert.Contains("aggiornamento lap2: ", output);
 
             Helpers.Run(out output, "-IU", "-path1=" + Helpers.NewDir(), "-url=" + Helpers.Site());
             Assert.DoesNotContain(" DEBUG ", output);
