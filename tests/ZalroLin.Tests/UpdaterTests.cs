@@ -10,16 +10,11 @@ namespace ZalroLin.Tests
 {
     public class UpdaterTests
     {
-        static string ClientFile(string client, string file)
-        {
-            return Path.Combine(client, file);
-        }
-
         static void AssertBaseDeployed(string client)
         {
-            Assert.Equal("new bin/a.dll", File.ReadAllText(ClientFile(client, "bin/a.dll")));
-            Assert.Equal("new readme.txt", File.ReadAllText(ClientFile(client, "readme.txt")));
-            Assert.Equal("new conf/settings.ini", File.ReadAllText(ClientFile(client, "conf/settings.ini")));
+            Assert.Equal("new bin/a.dll", File.ReadAllText(Path.Combine(client, "bin/a.dll")));
+            Assert.Equal("new readme.txt", File.ReadAllText(Path.Combine(client, "readme.txt")));
+            Assert.Equal("new conf/settings.ini", File.ReadAllText(Path.Combine(client, "conf/settings.ini")));
         }
 
         [Fact]
@@ -67,7 +62,7 @@ namespace ZalroLin.Tests
             string downloads = Path.Combine(client, "Downloads");
             Assert.True(File.Exists(Path.Combine(downloads, "Base.updated")));
             Assert.False(File.Exists(Path.Combine(downloads, "Extra.updated")));
-            Assert.False(File.Exists(ClientFile(client, "tools/t1.txt")));
+            Assert.False(File.Exists(Path.Combine(client, "tools/t1.txt")));
             foreach (string comp in new[] { "Core", "Config" })
             {
                 Assert.True(File.Exists(Path.Combine(downloads, comp + ".esc.done")));
@@ -127,8 +122,8 @@ namespace ZalroLin.Tests
 
             Assert.Equal(0, Helpers.Run("-U", "-path1=" + client, "-url=" + site));
 
-            Assert.Equal("new bin/a.dll", File.ReadAllText(ClientFile(client, "bin/a.dll")));
-            Assert.False(File.Exists(ClientFile(client, "conf/settings.ini")));
+            Assert.Equal("new bin/a.dll", File.ReadAllText(Path.Combine(client, "bin/a.dll")));
+            Assert.False(File.Exists(Path.Combine(client, "conf/settings.ini")));
             Assert.True(File.Exists(Path.Combine(client, "Downloads", "Core.esc.done")));
         }
 
@@ -168,20 +163,20 @@ namespace ZalroLin.Tests
         {
             string site = Helpers.Site();
             string client = Helpers.NewDir();
-            Helpers.Write(ClientFile(client, "readme.txt"), "old");
-            Helpers.Write(ClientFile(client, "conf/settings.ini"), "mine");
-            Helpers.Write(ClientFile(client, "tools/t1.txt"), "older");
-            Helpers.Write(ClientFile(client, "tools/t2.txt"), "newer");
-            File.SetLastWriteTime(ClientFile(client, "tools/t1.txt"), new DateTime(2001, 1, 1));
-            File.SetLastWriteTime(ClientFile(client, "tools/t2.txt"), DateTime.Now.AddDays(1));
+            Helpers.Write(Path.Combine(client, "readme.txt"), "old");
+            Helpers.Write(Path.Combine(client, "conf/settings.ini"), "mine");
+            Helpers.Write(Path.Combine(client, "tools/t1.txt"), "older");
+            Helpers.Write(Path.Combine(client, "tools/t2.txt"), "newer");
+            File.SetLastWriteTime(Path.Combine(client, "tools/t1.txt"), new DateTime(2001, 1, 1));
+            File.SetLastWriteTime(Path.Combine(client, "tools/t2.txt"), DateTime.Now.AddDays(1));
 
             Assert.Equal(0, Helpers.Run("-S", "Base", "Extra", "-path1=" + client, "-url=" + site));
 
-            Assert.Equal("new readme.txt", File.ReadAllText(ClientFile(client, "readme.txt")));
-            Assert.Equal("mine", File.ReadAllText(ClientFile(client, "conf/settings.ini")));
-            Assert.Equal("new tools/t1.txt", File.ReadAllText(ClientFile(client, "tools/t1.txt")));
-            Assert.Equal("newer", File.ReadAllText(ClientFile(client, "tools/t2.txt")));
-            Assert.False(File.Exists(ClientFile(client, "readme.txt.bak")));
+            Assert.Equal("new readme.txt", File.ReadAllText(Path.Combine(client, "readme.txt")));
+            Assert.Equal("mine", File.ReadAllText(Path.Combine(client, "conf/settings.ini")));
+            Assert.Equal("new tools/t1.txt", File.ReadAllText(Path.Combine(client, "tools/t1.txt")));
+            Assert.Equal("newer", File.ReadAllText(Path.Combine(client, "tools/t2.txt")));
+            Assert.False(File.Exists(Path.Combine(client, "readme.txt.bak")));
         }
 
         [Fact]
@@ -191,14 +186,14 @@ namespace ZalroLin.Tests
             string site = Helpers.Site(index);
             string parent = Helpers.NewDir();
             string client = Path.Combine(parent, "client");
-            Helpers.Write(ClientFile(client, "readme.txt"), "old");
+            Helpers.Write(Path.Combine(client, "readme.txt"), "old");
 
             Assert.Equal(1, Helpers.Run("-S", "Base", "-path1=" + client, "-url=" + site));
 
             Assert.False(File.Exists(Path.Combine(parent, "escaped.ini")));
-            Assert.Equal("old", File.ReadAllText(ClientFile(client, "readme.txt")));
-            Assert.False(File.Exists(ClientFile(client, "readme.txt.bak")));
-            Assert.False(File.Exists(ClientFile(client, "bin/a.dll")));
+            Assert.Equal("old", File.ReadAllText(Path.Combine(client, "readme.txt")));
+            Assert.False(File.Exists(Path.Combine(client, "readme.txt.bak")));
+            Assert.False(File.Exists(Path.Combine(client, "bin/a.dll")));
             Assert.False(File.Exists(Path.Combine(client, "Downloads", "Base.updated")));
         }
 
@@ -211,7 +206,7 @@ namespace ZalroLin.Tests
 
             Assert.Equal(1, Helpers.Run("-S", "Base", "-path1=" + client, "-url=" + site));
 
-            Assert.False(File.Exists(ClientFile(client, "bin/a.dll")));
+            Assert.False(File.Exists(Path.Combine(client, "bin/a.dll")));
             Assert.False(File.Exists(Path.Combine(client, "Downloads", "Base.updated")));
         }
 
