@@ -145,6 +145,20 @@ namespace ZalroLin.Tests
         }
 
         [Fact]
+        public void ServerModeDeploysAPackageTheServerHoldsButNeverInstalled()
+        {
+            string site = Helpers.Site(Helpers.Index.Replace(@"<Component Name=""Core"">", @"<Component Name=""Core"" Download=""{PATH2}"">"));
+            string server = Helpers.NewDir();
+            Directory.CreateDirectory(Path.Combine(server, "Downloads"));
+            File.Copy(Path.Combine(site, "Core.esc"), Path.Combine(server, "Downloads", "Core.esc"));
+            string client = Helpers.NewDir();
+
+            Assert.Equal(0, Helpers.Run("-S", "Base", "-path1=" + client, "-path2=" + server, "-url=" + site));
+
+            AssertBaseDeployed(client);
+        }
+
+        [Fact]
         public void DebugSendsDebugLinesToTheLog()
         {
             string output;

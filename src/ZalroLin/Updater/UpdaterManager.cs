@@ -192,13 +192,14 @@ namespace ZalroLin.Updater
 								if (Config.serverMode && cToProcess.PathDeploy.Equals (cToProcess.PathServer)) {
 									statusCode = IsComponentUpdated (componentName, cToProcess.PathServer, componentMd5);
 									if (statusCode > 0) {
-										if (!Config.OffLine || statusCode != 3) {
+										if (statusCode != 3) {
 											// non faccio niente da fare il componente e' aggiornato...
 											continue;
 										}
-										// componente gia' aggiornato...lo utilizzo da li'
+										// componente gia' scaricato ma non installato...lo copio da li' sul Client
 										isComponentAlreadyDownloadedAndUpdated = true;
 										logger.Info (componentName + " gia' presente e MD5 corretto in " + cToProcess.PathServer);
+										TryToCopy (Path.Combine (cToProcess.PathServer, componentName + ".esc"), Path.Combine (cToProcess.PathClient, componentName + ".esc"));
 										// blocco su Server
 										lockDirectory = Config.directoryBlockServer;
 									}
