@@ -60,6 +60,21 @@ namespace ZalroLin.Tests
         }
 
         [Fact]
+        public void ASourceGivenFromTheRootIsZippedWithItsContent()
+        {
+            string source = Path.Combine(Helpers.NewDir(), "other.txt");
+            File.WriteAllText(source, "other");
+            string work = Helpers.WorkFolder(Helpers.Index.Replace(@"<Resource Dest=""\readme.txt""", @"<Resource Source=""" + source.Replace('/', '\\') + @""" Dest=""\readme.txt"""));
+            string build = Path.Combine(Helpers.NewDir(), "out");
+
+            Helpers.Build(work, build);
+
+            using (ZipArchive archive = ZipFile.OpenRead(Path.Combine(build, "Core.esc")))
+            using (var reader = new StreamReader(archive.GetEntry("readme.txt").Open()))
+                Assert.Equal("other", reader.ReadToEnd());
+        }
+
+        [Fact]
         public void AMissingResourceAbortsTheBuild()
         {
             string work = Helpers.WorkFolder(Helpers.Index.Replace(@"\tools\t2.txt", @"\tools\missing.txt"));

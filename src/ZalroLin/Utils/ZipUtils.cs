@@ -83,7 +83,7 @@ namespace ZalroLin.Utils
                         string dest = rs.Dest;
                         if (filename.StartsWith("\\"))
                         {
-                            filename = filename.Substring(1);
+                            filename = Path.GetFullPath(filename);
                         }
                         if (!File.Exists(filename) && Directory.Exists(filename)) {
                             if (!dest.EndsWith("/"))
