@@ -27,6 +27,7 @@ namespace ZalroLin.Utils
             {
                 DateTime start = System.DateTime.Now;
                 DateTime now = start; TimeSpan executionTime = now - start;
+                Exception lastError = null;
                 for (int i = 1; i <= retryNum || executionTime.TotalSeconds < timeoutSeconds; i++)
                 {
                     logger.Debug("Tentativo di download n.{0}", i);
@@ -41,11 +42,13 @@ namespace ZalroLin.Utils
                     catch (Exception e)
                     {
                         logger.Error(e.Message);
+                        lastError = e;
                     }
 
                     now = System.DateTime.Now;
                     executionTime = now - start;
                 }
+                throw lastError;
             }
         }
 
