@@ -58,7 +58,7 @@ namespace ZalroLin.Model
         /// </summary>
         public override int GetHashCode()
         {
-            if (Name == null) return base.GetHashCode();
+            if (Name == null) return 0;
             return Name.GetHashCode();
         }
 

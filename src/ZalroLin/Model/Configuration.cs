@@ -58,7 +58,7 @@ namespace ZalroLin.Model
 			}
 			logger.Debug("Path2={0}",PathServer);
 			//Imposto se sono in modalità server o in modalità client
-			serverMode = !this.PathClient.ToLower().Equals(PathServer.ToLower());
+			serverMode = !string.Equals(this.PathClient, PathServer, StringComparison.OrdinalIgnoreCase);
 			logger.Debug("serverMode={0}",serverMode);
 			//direcotory in cui vengono scaricati i componenti sempre sul client
 			directoryDownloadsClient = FileUtils.PathVerificaECrea(Path.Combine(PathClient,ConfSubFolderDownload));

@@ -38,7 +38,7 @@ namespace ZalroLin.Model
 
         public override int GetHashCode()
         {
-            if (Name == null) return base.GetHashCode();
+            if (Name == null) return 0;
             return Name.GetHashCode();
         }
 

@@ -22,6 +22,10 @@ namespace ZalroLin.Utils
             {
                 cronometri.Add(nomeCronometro, Stopwatch.StartNew());
             }
+            else if (!cronometri[nomeCronometro].IsRunning)
+            {
+                cronometri[nomeCronometro].Restart();
+            }
         }
         private static int currentlap(string nomeCronometro)
         {

@@ -74,6 +74,7 @@ namespace ZalroLin.Utils
                 if (File.Exists(file))
                 {
                     res = GetMD5HashFromFile(file);
+                    break;
                 }
             }
             return res;

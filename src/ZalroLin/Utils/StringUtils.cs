@@ -27,7 +27,7 @@ namespace ZalroLin.Utils
 
         internal static bool equals(String string1, String string2)
         {
-            return string1.ToUpper().Equals(string2.ToUpper());
+            return string.Equals(string1, string2, StringComparison.OrdinalIgnoreCase);
         }
 
         internal static bool notEquals(String string1, String string2)
