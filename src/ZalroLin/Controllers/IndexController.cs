@@ -31,7 +31,7 @@ namespace ZalroLin.Controllers
         {
             // The archive is extracted next to itself. It is expected to contain app.esx, which is
             // read and then deleted, so only the zip stays on disk.
-            ZipUtils2.UnzipFile(fileZip, Path.GetDirectoryName(fileZip));
+            ZipUtils.UnzipFile(fileZip, Path.GetDirectoryName(fileZip));
             var fileXml = Path.Combine(Path.GetDirectoryName(fileZip), Configuration.DEFAULT_INDEX_FILE_NAME);
             var index = Load(fileXml);
             File.Delete(fileXml);

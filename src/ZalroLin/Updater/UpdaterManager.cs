@@ -395,7 +395,7 @@ namespace ZalroLin.Updater
 
 				string compressedComponentPath = Path.Combine (componentDownloaded.PathClient, componentName + ".esc");
 				logger.Info ("unzipping {0}", compressedComponentPath);
-				ZipUtils2.UnzipFile (compressedComponentPath, directoryEstrazioneComponente);
+				ZipUtils.UnzipFile (compressedComponentPath, directoryEstrazioneComponente);
 				if (!directoryEstrazione.Contains (directoryEstrazioneModulo)) {
 					directoryEstrazione.Add (directoryEstrazioneModulo);
 				}
@@ -1059,7 +1059,7 @@ namespace ZalroLin.Updater
 				// scompatto per controllare index
 				if (FileUtils.Exists (indexZip)) {
 					FileUtils.DeleteFileIfExist (indexExtracted);
-					ZipUtils2.UnzipFile (indexZip, Config.directoryDownloadsClient);
+					ZipUtils.UnzipFile (indexZip, Config.directoryDownloadsClient);
 				}
 				int checkEsito = this.IU_DeployIndexFileToClient (indexExtracted, this.Config.PathIndexFile, indexZipAlreadyUpdatedMarker);
 				returned = (checkEsito == DEPLOY_UPDATED) || (checkEsito == DEPLOY_ALREADY_UPDATED);

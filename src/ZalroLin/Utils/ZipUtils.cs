@@ -11,7 +11,7 @@ using NLog;
 namespace ZalroLin.Utils
 {
     //ZIP
-    public class ZipUtils
+    public partial class ZipUtils
     {
         static Logger logger = LogManager.GetCurrentClassLogger();
         const int BUFFER_SIZE = 4096; 

@@ -1,16 +1,10 @@
 using Ionic.Zip;
 using System.IO;
-using NLog;
 
 namespace ZalroLin.Utils
 {
-    public class ZipUtils2
+    public partial class ZipUtils
     {
-        
-        static Logger logger = LogManager.GetCurrentClassLogger();
-
-        
-
         public static void UnzipFile(string zipFilePath, string folder)
         {
             Directory.CreateDirectory(folder);
