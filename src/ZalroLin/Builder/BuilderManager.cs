@@ -297,25 +297,25 @@ namespace ZalroLin.Builder
                         
                         logger.Info("Salvataggio {0}...", indexFile);
                         // Salva app.esx con i nuovi md5 in uno zip
-                        string appEsxFileName = Path.Combine(Path.GetDirectoryName(indexFile), Path.GetFileNameWithoutExtension(indexFile) + ".zip");
-                        IndexController.SerializeToZip(index, appEsxFileName, false);
+                        string appZipFileName = Path.Combine(Path.GetDirectoryName(indexFile), Path.GetFileNameWithoutExtension(indexFile) + ".zip");
+                        IndexController.SerializeToZip(index, appZipFileName, false);
                         
                         // Calcola il MD5 dello zip di app.esx
                         string appEskFileName = Path.Combine(Path.GetDirectoryName(indexFile), Path.GetFileNameWithoutExtension(indexFile) + ".esk");
                         // The .esk holds the MD5 of the zipped index, not of the .esx file.
-                        string md5index = MD5Utils.GetMD5HashFromFile(appEsxFileName);
+                        string md5index = MD5Utils.GetMD5HashFromFile(appZipFileName);
                         FileUtils.ScriviFileDiTesto(appEskFileName, md5index);
 
                         // Copia i file di app.esx nella directory di build
                         File.Copy(appEskFileName, Path.Combine(buildPath, Path.GetFileName(appEskFileName)));
                         File.Copy(indexFile, Path.Combine(buildPath, Path.GetFileName(indexFile)));
-                        File.Copy(appEsxFileName, Path.Combine(buildPath, Path.GetFileName(appEsxFileName)));
+                        File.Copy(appZipFileName, Path.Combine(buildPath, Path.GetFileName(appZipFileName)));
 
                         // Cancella i file temporanei rimasti nel path di lavoro
                         if (File.Exists(appEskFileName))
                             File.Delete(appEskFileName);
-                        if (File.Exists(appEsxFileName))
-                            File.Delete(appEsxFileName);
+                        if (File.Exists(appZipFileName))
+                            File.Delete(appZipFileName);
 
                         // Visualizza un riepilogo
                         TimeSpan time = DateTime.Now - dtStart;

@@ -335,10 +335,10 @@ namespace ZalroLin.Updater
 		private int IsComponentUpdated (string componentName, string path, string componentMd5Index)
 		{
 			string componentMd5;
-			string etutPath = Path.Combine (path, componentName + ".esk"); 
-			if (File.Exists (etutPath)) {
-				logger.Debug ("Leggo MD5 Componente da {0}", etutPath);
-				componentMd5 = FileUtils.LeggiFileDiTestoToEnd (etutPath);
+			string componentFilePath = Path.Combine (path, componentName + ".esk"); 
+			if (File.Exists (componentFilePath)) {
+				logger.Debug ("Leggo MD5 Componente da {0}", componentFilePath);
+				componentMd5 = FileUtils.LeggiFileDiTestoToEnd (componentFilePath);
 				if (componentMd5Index.Equals (componentMd5)) {
 					// il componente finale esiste 
 					return 1;
@@ -346,12 +346,12 @@ namespace ZalroLin.Updater
 			}
 
 			// componente scaricato ma con differente nome
-			etutPath = Path.Combine(path, componentName + ".esc.done");
-			if (File.Exists (etutPath))
+			componentFilePath = Path.Combine(path, componentName + ".esc.done");
+			if (File.Exists (componentFilePath))
 			{
 				// il componente e' gia' stato scaricato
-				logger.Debug ("Calcolo MD5 di {0}", etutPath);
-				componentMd5 = MD5Utils.GetMD5HashFromFile(etutPath);
+				logger.Debug ("Calcolo MD5 di {0}", componentFilePath);
+				componentMd5 = MD5Utils.GetMD5HashFromFile(componentFilePath);
 				if (componentMd5Index.Equals (componentMd5)) {
 					// il componente finale esiste 
 					return 2;
@@ -359,11 +359,11 @@ namespace ZalroLin.Updater
 			}
 
 			// controllo se esiste il componente scaricato
-			etutPath = Path.Combine (path, componentName + ".esc");
-			if (File.Exists (etutPath)) {
+			componentFilePath = Path.Combine (path, componentName + ".esc");
+			if (File.Exists (componentFilePath)) {
 				// il componente e' gia' stato scaricato
-				logger.Debug ("Calcolo MD5 di {0}", etutPath);
-				componentMd5 = MD5Utils.GetMD5HashFromFile(etutPath);
+				logger.Debug ("Calcolo MD5 di {0}", componentFilePath);
+				componentMd5 = MD5Utils.GetMD5HashFromFile(componentFilePath);
 				if (componentMd5Index.Equals (componentMd5)) {
 					// il componente finale esiste 
 					return 3;
@@ -1019,12 +1019,12 @@ namespace ZalroLin.Updater
 			logger.Info ("IndexUpdate...");
 			try {
 				string indexFile = Path.GetFileName (Config.PathIndexFile);
-				string zipMD5File = Path.GetFileNameWithoutExtension (Config.PathIndexFile) + ".zip"; 
+				string indexZipFileToGet = Path.GetFileNameWithoutExtension (Config.PathIndexFile) + ".zip"; 
 				string indexMD5FileToGet = Path.GetFileNameWithoutExtension (Config.PathIndexFile) + ".esk";
 
 				string indexMD5 = Path.Combine (Config.directoryDownloadsClient, indexMD5FileToGet);
 				string indexExtracted = Path.Combine (Config.directoryDownloadsClient, indexFile);
-				string indexZip = Path.Combine (Config.directoryDownloadsClient, zipMD5File);
+				string indexZip = Path.Combine (Config.directoryDownloadsClient, indexZipFileToGet);
 
 				string indexZipAlreadyUpdatedMarker = Path.Combine (Config.directoryDownloadsClient, Path.GetFileNameWithoutExtension (Config.PathIndexFile) + ".updated");
 				// se esiste viene rimosso
@@ -1041,7 +1041,7 @@ namespace ZalroLin.Updater
 						if (!VerifyFileWithMD5File (indexZip, indexMD5)) {
 							if (calledFromS) {
 								// scarico lo zip e aggiorno
-								DownloadFromSiteOrCopyFromOfflinePath (zipMD5File, indexZip, true);
+								DownloadFromSiteOrCopyFromOfflinePath (indexZipFileToGet, indexZip, true);
 								logger.Debug ("IndexUpdate: aggiornato ZIP da sito");
 							} else {
 								logger.Warn ("Chiamata ad -IU fatta da -U ha rilevato indice non corrispondente a quello online");	

@@ -89,7 +89,7 @@ namespace ZalroLin.Updater
             this.Cursor = System.Windows.Forms.Cursors.AppStarting;
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.Name = "fTaskStatus";
-            this.Load += new System.EventHandler(this.fUpdater_Load);
+            this.Load += new System.EventHandler(this.fTaskStatus_Load);
             this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.fTaskStatus_KeyDown);
             this.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.fTaskStatus_KeyPress);
             this.ResumeLayout(false);

@@ -115,7 +115,7 @@ namespace ZalroLin.Updater
             this.webClient.CancelAsync();
         }
 
-        private void FormDownloading_FormClosing(object sender, FormClosingEventArgs e)
+        private void fTaskStatus_FormClosing(object sender, FormClosingEventArgs e)
         {
 
         }
@@ -141,7 +141,7 @@ namespace ZalroLin.Updater
             this.lblDownloadStatus.Text = string.Format("{0:0} KB / {1:0} KB", downCur / 1024, downTot / 1024);
         }
 
-        private void fUpdater_Load(object sender, EventArgs e)
+        private void fTaskStatus_Load(object sender, EventArgs e)
         {
             refreshUI(false);
 
