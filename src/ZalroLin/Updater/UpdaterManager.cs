@@ -844,7 +844,6 @@ namespace ZalroLin.Updater
 				esito = 1;
 				foreach (var module in modules) {
 					logger.Info ("-> Update modulo {0}", module);
-					esito = 1;
 					esito = this.RunAction (Actions.UDPATE, module, true);
 					if (esito > 0) {
 						logger.Error ("Chiamata Update modulo {0} con esito negativo.", module);
@@ -876,8 +875,7 @@ namespace ZalroLin.Updater
 			int esito = 0;
 			foreach (var module in modules) {
 				esito = 0;
-				var esator = this.RunAction (Actions.UDPATE, module, false);
-				esito += esator;
+				esito += this.RunAction (Actions.UDPATE, module, false);
 				if (esito > 0) {
 					break;
 				}
@@ -943,7 +941,7 @@ namespace ZalroLin.Updater
 
 		private int IU_DeployIndexFileToClient (string source, string dest, string alreadyUpdatedMarker)
 		{
-			int esito = 0;
+			int esito = DEPLOY_NOT_UPDATED;
 			if (!File.Exists (dest)) {
 				File.Copy (source, dest);
 				logger.Debug ("IndexUpdate: file index copiato perche' non presente");

@@ -239,12 +239,9 @@ namespace ZalroLin.Updater
             refreshUI(false);
 
             this.lblMainTask.Text = desc;
-            var oldMainMaxStep = this.MainMaxStep;
-            var oldMainStep = this.MainStep;
             // This extends the bar without moving the step, e.g. max 5 at step 3 plus 4 gives max
             // 9 at step 3.
-            MainMaxStep = oldMainMaxStep + maxStep;
-            MainStep = oldMainStep;
+            MainMaxStep += maxStep;
             RefreshMainTaskBar();
 
             if (!notAutoActivate)

@@ -33,7 +33,7 @@ namespace ZalroLin.Utils
             {
                 laps = new Dictionary<string, int>();
             }
-            return laps.ContainsKey(nomeCronometro) ? laps[nomeCronometro] = laps[nomeCronometro] : 1;
+            return laps.ContainsKey(nomeCronometro) ? laps[nomeCronometro] : 1;
         }
         private static void inclap(string nomeCronometro)
         {

@@ -29,7 +29,7 @@ namespace ZalroLin.Utils
                 Encoding encoding = Encoding.UTF8;
                 return encoding.GetString(ms.ToArray());
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return string.Empty;
             }
@@ -49,7 +49,7 @@ namespace ZalroLin.Utils
                 cs.FlushFinalBlock();
                 return Convert.ToBase64String(ms.ToArray());
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return string.Empty;
             }

@@ -19,7 +19,7 @@ namespace ZalroLin.Utils
             this.BlockFile = Path.Combine(workingPath, nomeModulo + ".blk");
 
             DateTime tempoAttesa = DateTime.Now;
-            TimeSpan tempoTrascorso = tempoAttesa - tempoAttesa;
+            TimeSpan tempoTrascorso = TimeSpan.Zero;
             int numeroTentativi = 1;
             // With both limits at zero the constructor returns without trying, so Locked stays
             // false.

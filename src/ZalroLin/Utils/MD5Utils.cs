@@ -34,7 +34,7 @@ namespace ZalroLin.Utils
 
                     using (FileStream file = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
                     {
-                        MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider(); ;
+                        MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
                         byte[] retVal = md5.ComputeHash(file);
                         file.Close();
 

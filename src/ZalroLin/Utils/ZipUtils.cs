@@ -29,7 +29,6 @@ namespace ZalroLin.Utils
         public static void CreateZip(string[] filenames, string fileZip, bool withRelativePath)
         {
 
-            FastZip zip = new FastZip();
             using (ZipOutputStream s = new ZipOutputStream(File.Create(fileZip)))
             {
                 s.SetLevel(9); // 0 - store only to 9 - means best compression
@@ -131,7 +130,7 @@ namespace ZalroLin.Utils
 
         public static long CopyTo(Stream source, Stream destination)
         {
-            byte[] buffer = new byte[4096];
+            byte[] buffer = new byte[BUFFER_SIZE];
             int read;
             long totalBytes = 0;
             while ((read = source.Read(buffer, 0, buffer.Length)) > 0)
