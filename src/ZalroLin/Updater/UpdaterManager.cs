@@ -424,8 +424,8 @@ namespace ZalroLin.Updater
 					logger.Debug ("relativePath={0}", relativePath);
 					string destRoot = resource.DestRoot;
 					logger.Debug ("destRoot={0}", destRoot);
-					if (StringUtils.isNotBlank (destRoot) && destRoot.IndexOf ("{PATH2}") > -1) {
-						destRoot = destRoot.Replace ("{PATH2}", Config.PathServer);
+					if (StringUtils.isNotBlank (destRoot) && destRoot.IndexOf (Resource.BOOKMARK_PATH2) > -1) {
+						destRoot = destRoot.Replace (Resource.BOOKMARK_PATH2, Config.PathServer);
 						logger.Debug ("destRoot={0}", destRoot);
 					}
 					// elimina il primo carattere in caso di "/"
@@ -462,7 +462,7 @@ namespace ZalroLin.Updater
 							// file gia' esistente
 							if (File.Exists (destResource)) {
 								// neveroverwrite e file gia' presente -> evito il bak
-								if (resource.Mode != "neveroverwrite") {
+								if (resource.Mode != Resource.MODE_NEVER) {
 									// backup se gia' esistente per eventuale ripristino 
 									logger.Debug ("Copia {0} in {1}", destResource, bakResource);
 									File.Copy (destResource, bakResource, true);
@@ -478,13 +478,13 @@ namespace ZalroLin.Updater
 								Directory.CreateDirectory (destResourceDirectory);
 							}
 							switch (resource.Mode) {
-							case "neveroverwrite":
+							case Resource.MODE_NEVER:
 								if (!resourceAlreadyExist) {
 									CopiaEVerificaCopia (extractedResource, destResource, resourceAlreadyExist, modifiedResources, resourcesOnlyAdded, resource.MD5);
 								}
 								// else non fa niente perche ha il file e non va modificato per design
 								break;
-							case "newerdate":
+							case Resource.MODE_NEWERDATE:
 								FileInfo sourceFileInfoNewerDate = new FileInfo (extractedResource);
 								if (resourceAlreadyExist) {
 									FileInfo destFileInfoNewerDate = new FileInfo (destResource);
@@ -495,7 +495,7 @@ namespace ZalroLin.Updater
 									CopiaEVerificaCopia (extractedResource, destResource, resourceAlreadyExist, modifiedResources, resourcesOnlyAdded, resource.MD5);
 								}
 								break;
-							case "newerversion":
+							case Resource.MODE_NEWERVERSION:
 								FileVersionInfo sourceFileInfoNewerVersion = FileVersionInfo.GetVersionInfo (extractedResource); 
 								FileVersionInfo destFileInfoNewerVersion = (resourceAlreadyExist ? FileVersionInfo.GetVersionInfo (destResource) : FileVersionInfo.GetVersionInfo (extractedResource));
 								Version srcVersion = new Version (sourceFileInfoNewerVersion.FileVersion.Replace (",", "."));
@@ -765,10 +765,10 @@ namespace ZalroLin.Updater
 
 
 			// component in priorita' su ComponentItem
-			if (component != null && StringUtils.isNotBlank (component.Download) && component.Download.IndexOf ("{PATH2}") > -1) {
+			if (component != null && StringUtils.isNotBlank (component.Download) && component.Download.IndexOf (Resource.BOOKMARK_PATH2) > -1) {
 				usedDownloadPath = directoryServer;
 				logger.Debug ("component {0} su config.Path2 {1}", componentName, component.Download);
-			} else if (usedComponent != null && StringUtils.isNotBlank (usedComponent.Download) && usedComponent.Download.IndexOf ("{PATH2}") > -1) {
+			} else if (usedComponent != null && StringUtils.isNotBlank (usedComponent.Download) && usedComponent.Download.IndexOf (Resource.BOOKMARK_PATH2) > -1) {
 				usedDownloadPath = directoryServer;
 				logger.Debug ("usedComponent {0} su config.Path2 {1}", componentName, usedComponent.Download);
 			}
