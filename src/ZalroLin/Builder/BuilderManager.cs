@@ -46,8 +46,8 @@ namespace ZalroLin.Builder
             if (StringUtils.isBlank(PathBuild))
             {
                 // The default name is DirectoryBuild, an underscore and a timestamp to the minute.
-                // Two runs in the same minute get the same folder, and the second run wipes it at
-                // line 86.
+                // Two runs in the same minute get the same folder, and the second run empties it
+                // before building.
                 PathBuild = Path.Combine(PathWork, DirectoryBuild + "_" + DateTime.Now.ToString("yyyy-MM-dd_HH.mm"));
             }
             else
@@ -144,8 +144,8 @@ namespace ZalroLin.Builder
                             foreach (Resource res in comp.Resources)
                             {
                                 // Cancel is checked once per resource. break only leaves the
-                                // resource loop, so the checks at 199 and 202 carry the abort
-                                // outward.
+                                // resource loop, so the hasAborted checks after the component and
+                                // module loops carry the abort outward.
                                 if (f.CancelAction)
                                 {
                                     hasAborted = true;
