@@ -1,7 +1,3 @@
-using Interop = System.Runtime.InteropServices;
-using Ionic.Zlib;
-using Ionic.Crc;
-
 namespace Ionic.Zip
 {
     /// <summary>

@@ -1,5 +1,3 @@
-using ICSharpCode.SharpZipLib.Core;
-
 namespace ICSharpCode.SharpZipLib.Core
 {
 	/// <summary>

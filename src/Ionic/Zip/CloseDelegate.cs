@@ -1,6 +1,4 @@
 using System.IO;
-using Interop = System.Runtime.InteropServices;
-using RC = System.Text.RegularExpressions.RegexOptions;
 
 namespace Ionic.Zip
 {

@@ -1,10 +1,4 @@
 using System;
-using System.IO;
-using System.Text.RegularExpressions;
-using Interop = System.Runtime.InteropServices;
-using RC = System.Text.RegularExpressions.RegexOptions;
-using Ionic.Zlib;
-using Ionic.Crc;
 
 namespace Ionic.Zip
 {
